@@ -26,6 +26,7 @@ namespace VelraTro.Authentication.Security.DataAccess
         /// <summary>
         /// Maps the interface's key onto UserId; both names read and write the same value.
         /// </summary>
+        [NotMapped]
         public TUserId Id
         {
             get => UserId;

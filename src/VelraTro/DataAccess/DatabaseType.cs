@@ -1,0 +1,8 @@
+namespace VelraTro.DataAccess
+{
+    public enum DatabaseType
+    {
+        SqlServer,
+        MySql
+    }
+}

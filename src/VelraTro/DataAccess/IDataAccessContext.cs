@@ -1,0 +1,7 @@
+namespace VelraTro.DataAccess
+{
+    public interface IDataAccessContext
+    {
+        IDBHelper DB { get; }
+    }
+}

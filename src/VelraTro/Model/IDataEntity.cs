@@ -1,0 +1,7 @@
+namespace VelraTro.Model
+{
+    public interface IDataEntity<TKey>
+    {
+        TKey Id { get; set; }
+    }
+}
