@@ -5,7 +5,6 @@ using VelraTro.IdentityModel.Tokens;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Options;
-using BearerOptions = VelraTro.Authentication.Security.BearerOptions;
 
 namespace Microsoft.Extensions.DependencyInjection
 {

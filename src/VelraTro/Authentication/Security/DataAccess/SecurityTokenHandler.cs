@@ -5,7 +5,6 @@ using VelraTro.DataAccess;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using DataAccessBearerExtensions = Microsoft.Extensions.DependencyInjection.DataAccessBearerExtensions;
 
 namespace VelraTro.Authentication.Security.DataAccess
 {
