@@ -34,8 +34,7 @@ namespace VelraTro.Authentication.Security.DataAccess
         /// </summary>
         protected override byte[] GetBytes(string accessToken)
         {
-            var helper = DBHelper;
-            var entity = Get(helper, accessToken);
+            var entity = Get(DBHelper, accessToken);
             if (entity != null && entity.ExpiresTime > DateTime.Now)
                 return entity.AuthenticationTicket;
             return null;
